@@ -7,12 +7,10 @@ namespace HPSystemsTools
 {
     public class UIController
     {
-        private IMainWindow mainWindow;
         private IUserInterface userInterface;
 
         public UIController(IMainWindow mainWindow, IUserInterface userInterface)
         {
-            this.mainWindow = mainWindow;
             this.userInterface = userInterface;
         }
 
