@@ -9,6 +9,7 @@ using System.Diagnostics;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
+using System.Threading;
 using ToolFrameworkPackage;
 using Xunit;
 
@@ -20,6 +21,11 @@ namespace Tests
     /// </summary>
     public class ApiTests
     {
+        // The two entries of tools.json: CrashTool with an argument, and without.
+        private static readonly Guid Passing = new Guid("82e50b27-b26c-4c6c-9865-e3b6e3de2550");
+        private static readonly Guid Crashing = new Guid("be56f4e2-0656-47bf-9441-5d1c4dc02b85");
+        private static readonly string Running = JsonConvert.SerializeObject(Status.Running);
+
         private StringWriter output = new StringWriter();
         private Api api;
 
@@ -31,6 +37,26 @@ namespace Tests
         private string[] Lines
         {
             get { return output.ToString().Split(new[] { Environment.NewLine }, StringSplitOptions.RemoveEmptyEntries); }
+        }
+
+        private static string Quoted(Guid id)
+        {
+            return "\"" + id + "\"";
+        }
+
+        private static string Window(Guid id, int instance, DateTime start, DateTime end)
+        {
+            return JsonConvert.SerializeObject(new SureCheckComServer.Packets.TestResultRequest { Id = id.ToString(), Instance = instance, StartTime = start, EndTime = end });
+        }
+
+        private DisplayedHistoryRecord2[] History
+        {
+            get { return JsonConvert.DeserializeObject<DisplayedHistoryRecord2[]>(api.GetHistory()); }
+        }
+
+        private static void WaitFor(Func<bool> done)
+        {
+            Assert.True(SpinWait.SpinUntil(done, 30000));
         }
 
         [Fact]
@@ -177,6 +203,111 @@ namespace Tests
             Assert.Equal(0, passing.ExitCode);
             Assert.NotEqual(0, crashing.ExitCode);
             Assert.Contains("IndexOutOfRangeException", error);
+        }
+
+        [Fact]
+        public void TheCatalogueIsToolsJsonByGroup()
+        {
+            Assert.Equal(new[] { Passing, Crashing }, JsonConvert.DeserializeObject<ToolStatus[]>(api.LoadTests()).Select(t => t.Id));
+            Assert.Equal("[{\"Name\":\"CrashTool\",\"Tests\":[\"" + Passing + "\",\"" + Crashing + "\"]}]", api.LoadTestGroups());
+            Assert.Equal(new[] { "pass", "" }, JsonConvert.DeserializeObject<ToolPacket[]>(api.GetToolAbout()).Select(t => t.Arguments));
+        }
+
+        [Fact]
+        public void LoadTestsShowsTheSelection()
+        {
+            api.LoadTests();
+
+            Assert.Equal("true", api.StageTest(Quoted(Crashing)));
+            Assert.Equal("false", api.StageTest(Quoted(Guid.NewGuid())));
+            api.SetTestInstance("{\"Id\":\"" + Crashing + "\",\"Instance\":3}");
+            var tools = JsonConvert.DeserializeObject<ToolStatus[]>(api.LoadTests());
+            Assert.Equal(new[] { false, true }, tools.Select(t => t.Staged));
+            Assert.Equal(new[] { 1, 3 }, tools.Select(t => t.Instances));
+
+            api.UnstageTest(Quoted(Crashing));
+            Assert.False(JsonConvert.DeserializeObject<ToolStatus[]>(api.LoadTests())[1].Staged);
+        }
+
+        [Fact]
+        public void StagedToolsRunAndLeaveTheirRecordsAndLogs()
+        {
+            var start = DateTime.Now;
+            api.LoadTests();
+            api.StageTest(Quoted(Passing));
+            api.StageTest(Quoted(Crashing));
+
+            api.ExecuteTest();
+            Assert.Equal(Running, api.GetTestExecutionStatus());
+            Thread.Sleep(1000);
+            api.FireTestEvent("{\"Id\":\"" + Passing + "\",\"Data\":\"go\"}");
+            WaitFor(() => api.GetTestExecutionStatus() != Running);
+
+            Assert.Equal(JsonConvert.SerializeObject(Status.Completed), api.GetTestExecutionStatus());
+            Assert.Equal(Passing, History.Single(r => r.Passed).TestId);
+            var failed = History.Single(r => !r.Passed);
+            Assert.Equal(Crashing, failed.TestId);
+            Assert.NotNull(failed.FailureId);
+            Assert.Contains("IndexOutOfRangeException", JsonConvert.DeserializeObject<string>(api.GetTestLogDetail(Quoted(failed.Id))));
+
+            var end = DateTime.Now;
+            Assert.EndsWith(" go", JsonConvert.DeserializeObject<string[]>(api.GetTestLogData(Window(Passing, 0, start, end))).Last());
+            Assert.Equal("[]", api.GetTestLogData(Window(Passing, 0, start.AddHours(-1), start)));
+            Assert.Contains("IndexOutOfRangeException", api.GetTestInstanceLogData(Window(Crashing, 1, start, end)));
+            Assert.Equal("[]", api.GetTestInstanceLogData(Window(Crashing, 2, start, end)));
+        }
+
+        [Fact]
+        public void CancelLetsTheRunningInstanceEndAndStartsNoOther()
+        {
+            api.LoadTests();
+            api.StageTest(Quoted(Passing));
+            api.SetTestInstance("{\"Id\":\"" + Passing + "\",\"Instance\":2}");
+
+            api.ExecuteTest();
+            Thread.Sleep(1000);
+            api.CancelTest();
+            Assert.Equal(JsonConvert.SerializeObject(Status.Cancelled), api.GetTestExecutionStatus());
+
+            WaitFor(() => History.Length > 0);
+            Thread.Sleep(6000);
+            Assert.True(History.Single().Passed);
+        }
+
+        [Fact]
+        public void AbortEndsTheRunningTool()
+        {
+            api.LoadTests();
+            api.StageTest(Quoted(Passing));
+
+            api.ExecuteTest();
+            Thread.Sleep(1000);
+            api.AbortTest();
+            Assert.Equal(JsonConvert.SerializeObject(Status.Aborted), api.GetTestExecutionStatus());
+
+            WaitFor(() => History.Length > 0);
+            Assert.False(History.Single().Passed);
+            Assert.True(History.Single().EndTime - History.Single().StartTime < TimeSpan.FromSeconds(4));
+        }
+
+        [Fact]
+        public void TestPagePartsComeFromToolsJson()
+        {
+            api.LoadTests();
+
+            Assert.Equal("\"<p>Waits 5 seconds, then crashes.</p>\"", api.GetTestHtml(Quoted(Crashing)));
+            Assert.Equal("\"console.log('CrashTool, crash');\"", api.GetTestJavascript(Quoted(Crashing)));
+        }
+
+        [Fact]
+        public void PageErrorsAndTracesGoToFrameworkLog()
+        {
+            api.PostTestException(JsonConvert.SerializeObject(new Exception("page broke")));
+            api.PostTrace("{\"Source\":\"page\",\"Message\":\"traced\"}");
+
+            var lines = File.ReadAllLines(Path.Combine(SystemInfo.Instance.LogPath, "framework.log"));
+            Assert.EndsWith(" User Interface: page broke", lines[lines.Length - 2]);
+            Assert.EndsWith(" page: traced", lines.Last());
         }
     }
 }
