@@ -85,8 +85,7 @@ namespace ToolFrameworkPackage
         private ConcurrentQueue<DisplayedHistoryRecord2> history = new ConcurrentQueue<DisplayedHistoryRecord2>();
         private string folder;
         private Process running;
-        private Guid runningTest;
-        private string runningLog;
+        private DisplayedHistoryRecord2 runningRecord;
 
         public Status Status { get; private set; }
 
@@ -175,8 +174,7 @@ namespace ToolFrameworkPackage
                 process.OutputDataReceived += write;
                 process.ErrorDataReceived += write;
                 process.Start();
-                runningLog = log;
-                runningTest = tool.Id;
+                runningRecord = record;
                 running = process;
                 process.BeginOutputReadLine();
                 process.BeginErrorReadLine();
@@ -210,11 +208,12 @@ namespace ToolFrameworkPackage
         public void FireTestEvent(Guid id, string data)
         {
             var process = running;
+            var record = runningRecord;
 
-            if (process != null && runningTest == id)
+            if (process != null && record.TestId == id)
             {
                 process.StandardInput.WriteLine(data);
-                Append(runningLog, data);
+                Append(RunLog(record.Id), data);
             }
         }
 
