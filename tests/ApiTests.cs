@@ -49,6 +49,11 @@ namespace Tests
             return JsonConvert.SerializeObject(new SureCheckComServer.Packets.TestResultRequest { Id = id.ToString(), Instance = instance, StartTime = start, EndTime = end });
         }
 
+        private static string WarrantyCodeRequest(string failureId, Guid testId)
+        {
+            return JsonConvert.SerializeObject(new SureCheckComServer.Packets.WarrantyCodeRequest { FailureId = failureId, TestId = testId });
+        }
+
         private DisplayedHistoryRecord2[] History
         {
             get { return JsonConvert.DeserializeObject<DisplayedHistoryRecord2[]>(api.GetHistory()); }
@@ -288,6 +293,42 @@ namespace Tests
             WaitFor(() => History.Length > 0);
             Assert.False(History.Single().Passed);
             Assert.True(History.Single().EndTime - History.Single().StartTime < TimeSpan.FromSeconds(4));
+        }
+
+        [Fact]
+        public void FailedAndPassedRunsGiveTheirCodes()
+        {
+            api.LoadTests();
+            api.StageTest(Quoted(Passing));
+            api.SetTestInstance("{\"Id\":\"" + Passing + "\",\"Instance\":2}");
+            api.StageTest(Quoted(Crashing));
+            api.ExecuteTest();
+            WaitFor(() => api.GetTestExecutionStatus() != Running);
+
+            var failureId = History.Single(r => !r.Passed).FailureId;
+            var request = WarrantyCodeRequest(failureId, Crashing);
+            var code = JsonConvert.DeserializeObject<string>(api.GetWarrantyCode(request));
+            Assert.StartsWith(failureId, code);
+            Assert.Equal(JsonConvert.SerializeObject(code), api.SubmitWarrantyCode(request));
+            Assert.Equal("director SubmitWarrantyCode " + code, Lines.Single());
+            var png = Convert.FromBase64String(JsonConvert.DeserializeObject<string>(api.GetQRCode(request)));
+            Assert.Equal(new byte[] { 0x89, (byte)'P', (byte)'N', (byte)'G' }, png.Take(4));
+            Assert.Equal(Quoted(History.Where(r => r.Passed).OrderBy(r => r.EndTime).Last().Id), api.GetPassID(Quoted(Passing)));
+        }
+
+        [Fact]
+        public void OnlyAFailureOfTheTestInTheHistoryHasACode()
+        {
+            api.LoadTests();
+            api.StageTest(Quoted(Crashing));
+            api.ExecuteTest();
+            WaitFor(() => History.Length > 0);
+
+            Assert.Equal("null", api.GetWarrantyCode(WarrantyCodeRequest("0001DEADBEEF", Crashing)));
+            Assert.Equal("null", api.GetWarrantyCode(WarrantyCodeRequest(History.Single().FailureId, Passing)));
+            Assert.Equal("null", api.SubmitWarrantyCode(WarrantyCodeRequest("0001DEADBEEF", Crashing)));
+            Assert.Empty(Lines);
+            Assert.Equal("null", api.GetPassID(Quoted(Crashing)));
         }
 
         [Fact]

@@ -1,5 +1,6 @@
 using Interfaces;
 using Microsoft.AspNetCore.Mvc;
+using QRCoder;
 using System;
 using System.Linq;
 using ToolFrameworkPackage;
@@ -106,22 +107,51 @@ namespace HPSystemsTools
 
         public IActionResult GetWarrantyCode(string failureId, Guid testId)
         {
-            throw new NotImplementedException();
+            var code = WarrantyCode(failureId, testId);
+            return code == null ? (IActionResult)NotFound() : Ok(code);
         }
 
         public IActionResult SubmitWarrantyCode(string failureId, Guid testId)
         {
-            throw new NotImplementedException();
+            var code = WarrantyCode(failureId, testId);
+            if (code == null)
+            {
+                return NotFound();
+            }
+
+            director.SubmitWarrantyCode(code);
+            return Ok(code);
         }
 
         public IActionResult GetQRCode(string failureId, Guid testId)
         {
-            throw new NotImplementedException();
+            var code = WarrantyCode(failureId, testId);
+            if (code == null)
+            {
+                return NotFound();
+            }
+
+            return Ok(Convert.ToBase64String(PngByteQRCodeHelper.GetQRCode(code, QRCodeGenerator.ECCLevel.Q, 10)));
         }
 
         public IActionResult GetPassId(Guid testId)
         {
-            throw new NotImplementedException();
+            var run = framework.History.Where(r => r.TestId == testId && r.Passed).OrderBy(r => r.EndTime).LastOrDefault();
+            return run == null ? (IActionResult)NotFound() : Ok(run.Id.ToString());
+        }
+
+        /// <summary>
+        /// The warranty code of a failed run of the test in the history: its failure id, then the
+        /// test id. Null when the history holds no such run.
+        /// </summary>
+        private string WarrantyCode(string failureId, Guid testId)
+        {
+            if (!framework.History.Any(r => r.TestId == testId && !r.Passed && r.FailureId == failureId))
+            {
+                return null;
+            }
+
+            return string.Format("{0}-{1:N}", failureId, testId).ToUpperInvariant();
         }
     }
 }
