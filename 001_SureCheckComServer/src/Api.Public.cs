@@ -752,12 +752,13 @@ namespace SureCheckComServer
         }
 
         /// <summary>
-        /// Any failure while loading groups is swallowed. The caller then receives "null" instead
-        /// of an error.
+        /// A failure while loading groups is answered with Response's not-ok form, "{}", instead
+        /// of the groups.
         /// </summary>
         public string LoadTestGroups()
         {
             IEnumerable<Interfaces.ITestGroupComponent> response = null;
+            bool ok = true;
 
             try
             {
@@ -766,9 +767,10 @@ namespace SureCheckComServer
             catch (Exception e)
             {
                 var error = e.Message;
+                ok = false;
             }
 
-            return Response<IEnumerable<ITestGroupComponent>>(response);
+            return Response<IEnumerable<ITestGroupComponent>>(response, ok);
         }
 
         public string SetTestInstance(dynamic json)
