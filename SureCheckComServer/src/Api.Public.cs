@@ -95,9 +95,9 @@ namespace SureCheckComServer
         {
             PropertyInfo[] properties = this.GetType().GetProperties();
 
-            foreach (var _ in properties)
+            foreach (var property in properties)
             {
-                if (_.Name.Equals(name))
+                if (property.Name.Equals(name))
                 {
                     return true;
                 }
@@ -114,11 +114,11 @@ namespace SureCheckComServer
         {
             PropertyInfo[] properties = this.GetType().GetProperties();
 
-            foreach (var _ in properties)
+            foreach (var property in properties)
             {
-                if (_.Name.Equals(name))
+                if (property.Name.Equals(name))
                 {
-                    return _.GetValue(this).ToString();
+                    return property.GetValue(this).ToString();
                 }
             }
 
@@ -247,20 +247,20 @@ namespace SureCheckComServer
             
             // A fresh id is made even for an invalid name, and it appears inside the error text
             // returned to the caller.
-            Guid g = Guid.NewGuid();
+            Guid id = Guid.NewGuid();
             string name = Request<string>(json);
 
             if (PropertyExists(name))
             {
                 // Only a valid name is stored. The returned JSON string is the id that
                 // COMPropertyUpdate will carry.
-                watchers.Add(g, name);
-                return Response<string>(g.ToString());
+                watchers.Add(id, name);
+                return Response<string>(id.ToString());
             }
 
             // An invalid name still comes back as a JSON string, prefixed "InvalidProperty_".
             // Callers must check the prefix, not a failure flag.
-            return Response<string>("InvalidProperty_"+name+"_"+g.ToString());
+            return Response<string>("InvalidProperty_"+name+"_"+id.ToString());
         }
 
         /// <summary>
@@ -281,12 +281,12 @@ namespace SureCheckComServer
         /// <returns>Updated test object -> string.</returns>
         public string TestApi(dynamic json)
         {
-            ITestApi t = Request<ITestApi>(json);
+            ITestApi test = Request<ITestApi>(json);
 
-            t.V3 = "C#";
-            t.V4 = new string[] { "Some data" };
+            test.V3 = "C#";
+            test.V4 = new string[] { "Some data" };
 
-            return Response<ITestApi>(t);
+            return Response<ITestApi>(test);
         }
 
         /// <summary>
@@ -347,9 +347,9 @@ namespace SureCheckComServer
 
         public string SendCustomerFeedback(dynamic json)
         {
-            CustomerFeedbackRequest obj = Request<CustomerFeedbackRequest>(json);
+            CustomerFeedbackRequest request = Request<CustomerFeedbackRequest>(json);
 
-            this.ProcessResponse<SureCheck.Models.TaskResponse>(frameworkController.SendFeedback(obj.Helpful, obj.Message, obj.SubContext));
+            this.ProcessResponse<SureCheck.Models.TaskResponse>(frameworkController.SendFeedback(request.Helpful, request.Message, request.SubContext));
 
             return Response<string>("");
         }
@@ -485,9 +485,9 @@ namespace SureCheckComServer
 
         public string GetPlatformInfo()
         {
-            SureCheckComServer.Models.PlatformInfo systemInfo = new SureCheckComServer.Models.PlatformInfo(SystemInfo.Instance);
+            SureCheckComServer.Models.PlatformInfo platformInfo = new SureCheckComServer.Models.PlatformInfo(SystemInfo.Instance);
 
-            return Response<IPlatformInfo>(systemInfo);
+            return Response<IPlatformInfo>(platformInfo);
         }
 
         public string GetSystemInformation()
@@ -643,9 +643,9 @@ namespace SureCheckComServer
         public string GetTestLogDetail(string json)
         {
             var id = Request<Guid>(json);
-            var obj = toolFramework.LogFile(id);
+            var logFile = toolFramework.LogFile(id);
 
-            return Response<string>(obj);
+            return Response<string>(logFile);
         }
 
         public string GetTestLogData(dynamic json)
@@ -677,9 +677,9 @@ namespace SureCheckComServer
             var error = exception;
 
             if (toolFramework != null)
-                toolFramework.FireExceptionRaised("User Interface", error.Message);
+                toolFramework.FireExceptionRaised("User Interface", exception.Message);
             
-            return Response<Exception>(error);
+            return Response<Exception>(exception);
         }
 
         public string PostTrace(dynamic json)
