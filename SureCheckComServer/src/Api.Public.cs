@@ -140,9 +140,8 @@ namespace SureCheckComServer
             {
                 return JsonConvert.DeserializeObject<T>(json);
             }
-            catch (Exception e)
+            catch (Exception)
             {
-                var error = e.Message;
             }
 
             return default(T);
@@ -160,9 +159,8 @@ namespace SureCheckComServer
                 {
                     return JsonConvert.SerializeObject(payload);
                 }
-                catch (Exception e)
+                catch (Exception)
                 {
-                    var error = e.Message;
                 }
             }
 
@@ -674,7 +672,6 @@ namespace SureCheckComServer
             // The client's error arrives as an Exception shape. Only its Message is forwarded,
             // under the source name "User Interface".
             var exception = Request<Exception>(json);
-            var error = exception;
 
             if (toolFramework != null)
                 toolFramework.FireExceptionRaised("User Interface", exception.Message);
@@ -764,9 +761,8 @@ namespace SureCheckComServer
             {
                 response = ProcessResponse<IEnumerable<Interfaces.ITestGroupComponent>>(frameworkController.GroupLoad());
             }
-            catch (Exception e)
+            catch (Exception)
             {
-                var error = e.Message;
                 ok = false;
             }
 
